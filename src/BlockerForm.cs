@@ -15,6 +15,8 @@ namespace SyraTix
             // Covers the whole screen above other windows until the configured password is typed.
             FormBorderStyle = FormBorderStyle.None;
             WindowState = FormWindowState.Maximized;
+            StartPosition = FormStartPosition.Manual;
+            Bounds = Screen.PrimaryScreen.Bounds;
             TopMost = true;
 
             _passwordBox = new TextBox(){

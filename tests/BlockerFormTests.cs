@@ -12,13 +12,16 @@ namespace SyraTix.Tests
             BlockerForm blocker = new("secret");
             blocker.Show();
 
-            Assert.False(LockScreen.TryUnlock(blocker, "wrong"));
+            LockScreen.Type(blocker, "wrong");
+            Assert.True(blocker.Visible);
             Assert.Equal("", blocker.Controls.OfType<TextBox>().Single().Text);
-            Assert.False(LockScreen.TryUnlock(blocker, ""));
+            LockScreen.Type(blocker, "");
+            Assert.True(blocker.Visible);
             blocker.Close();
-            Assert.False(blocker.IsDisposed);
+            Assert.True(blocker.Visible);
 
-            Assert.True(LockScreen.TryUnlock(blocker, "secret"));
+            LockScreen.Type(blocker, "secret");
+            Assert.True(LockScreen.WaitClosed(blocker));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -6,14 +7,24 @@ namespace SyraTix.Tests
     static class LockScreen
     {
         // Types the password into the lock screen and presses its button, on the form's own thread.
-        public static bool TryUnlock(BlockerForm blocker, string password)
+        public static void Type(BlockerForm blocker, string password)
         {
             blocker.Invoke((MethodInvoker)(() =>
             {
                 blocker.Controls.OfType<TextBox>().Single().Text = password;
                 blocker.Controls.OfType<Button>().Single().PerformClick();
             }));
-            return blocker.IsDisposed || !blocker.Visible;
+        }
+
+        public static bool WaitClosed(BlockerForm blocker)
+        {
+            return Poll.Until(() => blocker.IsDisposed || !blocker.Visible, closed => closed);
+        }
+
+        // Waits until the given number of lock screens are open and returns them.
+        public static List<BlockerForm> WaitForOpen(int count)
+        {
+            return Poll.Until(() => Application.OpenForms.OfType<BlockerForm>().Where(f => f.Visible).ToList(), forms => forms.Count >= count);
         }
     }
 }

@@ -1,0 +1,21 @@
+using System;
+using System.Threading;
+
+namespace SyraTix.Tests
+{
+    static class Poll
+    {
+        // The watcher's events come a second or two after a write, so results are polled for.
+        public static T Until<T>(Func<T> read, Func<T, bool> done)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(15);
+            T value = read();
+            while (!done(value) && DateTime.Now < deadline)
+            {
+                Thread.Sleep(200);
+                value = read();
+            }
+            return value;
+        }
+    }
+}

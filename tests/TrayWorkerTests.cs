@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SyraTix.Tests
+{
+    // Each test starts TrayWorker as Program.Main does once the licence check has passed.
+    public class TrayWorkerTests
+    {
+        private readonly string _ini;
+
+        public TrayWorkerTests()
+        {
+            _ini = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, "game.ini");
+            File.WriteAllText(_ini, "[Game]");
+        }
+
+        [Fact]
+        public void LowCoolTimesAreSetBackAndLoggedAndLockTheScreen()
+        {
+            string logPath = Path.Combine(Helper.CreateGetCommonAppDirectory(), "log.log");
+            int logStart = File.Exists(logPath) ? File.ReadAllText(logPath).Length : 0;
+            TrayWorker worker = new(_ini, "pw", false);
+
+            File.WriteAllLines(_ini, new[] { "[Game]", "CoolTime=100", "CoolTime=30000", "cooltime=abc", "COOLTIME=29999" });
+
+            // log.log is written after the ini file, so once it holds the resets both are done.
+            string log = Poll.Until(() => File.Exists(logPath) ? File.ReadAllText(logPath).Substring(logStart) : "", text => text.Contains("Line[5]"));
+            Assert.Equal(new[] { "[Game]", "CoolTime=30000", "CoolTime=30000", "cooltime=abc", "CoolTime=30000" }, File.ReadAllLines(_ini));
+            Assert.Contains("Line[2] was 'CoolTime=100'", log);
+            Assert.Contains("Line[5] was 'COOLTIME=29999'", log);
+            Assert.DoesNotContain("Line[3]", log);
+            var blockers = LockScreen.WaitForOpen(2);
+            Assert.Equal(2, blockers.Count);
+            // Under Mono the newest modal lock screen disables the others, so they are unlocked newest first.
+            blockers.Reverse();
+            Assert.All(blockers, b =>
+            {
+                LockScreen.Type(b, "pw");
+                Assert.True(LockScreen.WaitClosed(b));
+            });
+
+            // A change with no low value is not written back.
+            Thread.Sleep(1500);
+            File.WriteAllLines(_ini, new[] { "CoolTime=45000" });
+            DateTime old = new DateTime(2000, 1, 1);
+            File.SetLastWriteTime(_ini, old);
+            Thread.Sleep(3000);
+            Assert.Equal(old, File.GetLastWriteTime(_ini));
+        }
+
+        [Fact]
+        public void ScreenOnStartOpensTheLockScreen()
+        {
+            TrayWorker worker = new(_ini, "pw", true);
+
+            BlockerForm blocker = Assert.Single(LockScreen.WaitForOpen(1));
+            LockScreen.Type(blocker, "pw");
+            Assert.True(LockScreen.WaitClosed(blocker));
+        }
+
+        [Fact]
+        public void ExitFromTheTrayMenuStopsWatching()
+        {
+            TrayWorker worker = new(_ini, "pw", false);
+            NotifyIcon icon = (NotifyIcon)typeof(TrayWorker).GetField("_trayIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(worker);
+            Assert.Equal(new[] { "Open", "Exit" }, icon.ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text));
+
+            icon.ContextMenuStrip.Items[1].PerformClick();
+
+            Assert.False(icon.Visible);
+            File.WriteAllLines(_ini, new[] { "CoolTime=100" });
+            Thread.Sleep(3000);
+            Assert.Equal(new[] { "CoolTime=100" }, File.ReadAllLines(_ini));
+        }
+    }
+}
