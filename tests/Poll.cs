@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 
 namespace SyraTix.Tests
@@ -16,6 +17,12 @@ namespace SyraTix.Tests
                 value = read();
             }
             return value;
+        }
+
+        // The text of a log that the program may not have written yet.
+        public static string Text(string path)
+        {
+            return File.Exists(path) ? File.ReadAllText(path) : "";
         }
     }
 }

@@ -25,13 +25,13 @@ namespace SyraTix.Tests
         public void LowCoolTimesAreSetBackAndLoggedAndLockTheScreen()
         {
             string logPath = Path.Combine(Helper.CreateGetCommonAppDirectory(), "log.log");
-            int logStart = File.Exists(logPath) ? File.ReadAllText(logPath).Length : 0;
+            int logStart = Poll.Text(logPath).Length;
             TrayWorker worker = new(_ini, "pw", false);
 
             File.WriteAllLines(_ini, new[] { "[Game]", "CoolTime=100", "CoolTime=30000", "cooltime=abc", "COOLTIME=29999" });
 
             // log.log is written after the ini file, so once it holds the resets both are done.
-            string log = Poll.Until(() => File.Exists(logPath) ? File.ReadAllText(logPath).Substring(logStart) : "", text => text.Contains("Line[5]"));
+            string log = Poll.Until(() => Poll.Text(logPath).Substring(logStart), text => text.Contains("Line[5]"));
             Assert.Equal(new[] { "[Game]", "CoolTime=30000", "CoolTime=30000", "cooltime=abc", "CoolTime=30000" }, File.ReadAllLines(_ini));
             Assert.Contains("Line[2] was 'CoolTime=100'", log);
             Assert.Contains("Line[5] was 'COOLTIME=29999'", log);
