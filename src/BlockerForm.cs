@@ -12,7 +12,8 @@ namespace SyraTix
         public BlockerForm(string password)
         {
             _password = password;
-            // Covers the whole screen above other windows until the configured password is typed.
+            // Covers the whole screen above other windows until the configured password is typed. The bounds
+            // cover it too where no window manager maximizes the form.
             FormBorderStyle = FormBorderStyle.None;
             WindowState = FormWindowState.Maximized;
             StartPosition = FormStartPosition.Manual;
