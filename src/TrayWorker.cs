@@ -77,6 +77,7 @@ namespace SyraTix
             if(_selfLock) return;
             _selfLock = true;
             bool diffNeedsRead = true;
+            int failedReads = 0;
             while (diffNeedsRead)
             {
                 try
@@ -142,11 +143,18 @@ namespace SyraTix
                 }
                 catch (Exception ex)
                 {
-                    // A failed read or write is logged. diffNeedsRead is still true, so the file
-                    // is read again at once with no delay.
+                    // A failed read or write is logged and the file is read again a second later.
+                    // After five failures the change is given up, and the next change event starts over.
                     string dirPath = Helper.CreateGetCommonAppDirectory();
                     string filePath = Path.Combine(dirPath, "error.log");
                     File.AppendAllText(filePath,$"Date:{DateTime.Now:u}{Environment.NewLine}{ex.Message}{Environment.NewLine}{ex.StackTrace ?? "NoStackTrace"}{Environment.NewLine}{Environment.NewLine}");
+                    if (++failedReads == 5)
+                    {
+                        diffNeedsRead = false;
+                        _selfLock = false;
+                    }
+                    else
+                        await Task.Delay(1000);
 
                 }
             }

@@ -56,6 +56,25 @@ namespace SyraTix.Tests
         }
 
         [Fact]
+        public void AFailedReadIsLoggedAndTriedAgainAFewTimesASecondApart()
+        {
+            string errorPath = Path.Combine(Helper.CreateGetCommonAppDirectory(), "error.log");
+            int errorStart = Poll.Text(errorPath).Length;
+            TrayWorker worker = new(_ini, "pw", false);
+
+            File.WriteAllLines(_ini, new[] { "CoolTime=100" });
+            File.Delete(_ini);
+
+            // The five failed reads come a second apart, so all are logged well within eight seconds.
+            Thread.Sleep(8000);
+            Assert.Equal(5, Poll.Text(errorPath).Substring(errorStart).Split(new[] { _ini }, StringSplitOptions.None).Length - 1);
+            // Once the tries are given up, the next change is watched again.
+            File.WriteAllLines(_ini, new[] { "CoolTime=100" });
+            Assert.Equal("CoolTime=30000", Poll.Until(() => Poll.Text(_ini).Trim(), text => text == "CoolTime=30000"));
+            LockScreen.Type(Assert.Single(LockScreen.WaitForOpen(1)), "pw");
+        }
+
+        [Fact]
         public void ScreenOnStartOpensTheLockScreen()
         {
             TrayWorker worker = new(_ini, "pw", true);
