@@ -12,7 +12,7 @@ namespace SyraTix
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            TrayWorker tryAppContext = null;
+            TrayWorker trayAppContext = null;
             try
             {
                 //Create File if it does not exist OPEN default
@@ -39,14 +39,14 @@ namespace SyraTix
                 // without a tray icon.
                 EnsureKey(configLines[2]);
                 // Any command-line argument at all makes the lock screen show at startup.
-                tryAppContext = new TrayWorker(configLines[0], configLines[1], args.Length!=0);
-                Application.Run(tryAppContext);
+                trayAppContext = new TrayWorker(configLines[0], configLines[1], args.Length!=0);
+                Application.Run(trayAppContext);
             }
             catch(Exception ex)
             {
                 // The tray icon is only set if the constructor finished. Disposing it here keeps a
                 // stray icon from staying in the tray.
-                tryAppContext?.Dispose();
+                trayAppContext?.Dispose();
                 
                 string dirPath = Helper.CreateGetCommonAppDirectory();
                 string filePath = Path.Combine(dirPath, "error.log");
