@@ -21,10 +21,10 @@ namespace SyraTix.Tests
             return Poll.Until(() => blocker.IsDisposed || !blocker.Visible, closed => closed);
         }
 
-        // Waits until the given number of lock screens are open and returns them.
-        public static List<BlockerForm> WaitForOpen(int count)
+        // Waits until a lock screen is open and returns the open ones.
+        public static List<BlockerForm> WaitForOpen()
         {
-            return Poll.Until(() => Application.OpenForms.OfType<BlockerForm>().Where(f => f.Visible).ToList(), forms => forms.Count >= count);
+            return Poll.Until(() => Application.OpenForms.OfType<BlockerForm>().Where(f => f.Visible).ToList(), forms => forms.Count > 0);
         }
     }
 }

@@ -19,10 +19,14 @@ namespace SyraTix.Tests
             return value;
         }
 
-        // The text of a log that the program may not have written yet.
+        // The text of a log that the program may not have written yet. It is read so that the program
+        // can still write it meanwhile: Mono refuses that write within one process otherwise.
         public static string Text(string path)
         {
-            return File.Exists(path) ? File.ReadAllText(path) : "";
+            if (!File.Exists(path))
+                return "";
+            using (StreamReader reader = new(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
     }
 }

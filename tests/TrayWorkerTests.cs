@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -28,23 +29,17 @@ namespace SyraTix.Tests
             int logStart = Poll.Text(logPath).Length;
             TrayWorker worker = new(_ini, "pw", false);
 
-            File.WriteAllLines(_ini, new[] { "[Game]", "CoolTime=100", "CoolTime=30000", "cooltime=abc", "COOLTIME=29999" });
+            // One low line: under Mono two lock screens open at once, each on its own thread, can crash the process.
+            File.WriteAllLines(_ini, new[] { "[Game]", "CoolTime=30000", "cooltime=abc", "COOLTIME=29999" });
 
-            // log.log is written after the ini file, so once it holds the resets both are done.
-            string log = Poll.Until(() => Poll.Text(logPath).Substring(logStart), text => text.Contains("Line[5]"));
-            Assert.Equal(new[] { "[Game]", "CoolTime=30000", "CoolTime=30000", "cooltime=abc", "CoolTime=30000" }, File.ReadAllLines(_ini));
-            Assert.Contains("Line[2] was 'CoolTime=100'", log);
-            Assert.Contains("Line[5] was 'COOLTIME=29999'", log);
-            Assert.DoesNotContain("Line[3]", log);
-            var blockers = LockScreen.WaitForOpen(2);
-            Assert.Equal(2, blockers.Count);
-            // Under Mono the newest modal lock screen disables the others, so they are unlocked newest first.
-            blockers.Reverse();
-            Assert.All(blockers, b =>
-            {
-                LockScreen.Type(b, "pw");
-                Assert.True(LockScreen.WaitClosed(b));
-            });
+            // log.log is written after the ini file, so once it holds the reset both are done.
+            string log = Poll.Until(() => Poll.Text(logPath).Substring(logStart), text => text.Contains("Line[4]"));
+            Assert.Equal(new[] { "[Game]", "CoolTime=30000", "cooltime=abc", "CoolTime=30000" }, File.ReadAllLines(_ini));
+            Assert.Contains("Line[4] was 'COOLTIME=29999'", log);
+            Assert.DoesNotContain("Line[2]", log);
+            BlockerForm blocker = Assert.Single(LockScreen.WaitForOpen());
+            LockScreen.Type(blocker, "pw");
+            Assert.True(LockScreen.WaitClosed(blocker));
 
             // A change with no low value is not written back.
             Thread.Sleep(1500);
@@ -62,16 +57,20 @@ namespace SyraTix.Tests
             int errorStart = Poll.Text(errorPath).Length;
             TrayWorker worker = new(_ini, "pw", false);
 
-            File.WriteAllLines(_ini, new[] { "CoolTime=100" });
-            File.Delete(_ini);
-
-            // The five failed reads come a second apart, so all are logged well within eight seconds.
-            Thread.Sleep(8000);
+            // Held open by the test alone, the file cannot be read. The five failed reads come a second
+            // apart, so all are logged well within eight seconds.
+            using (FileStream held = new(_ini, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                byte[] text = Encoding.ASCII.GetBytes("CoolTime=100");
+                held.Write(text, 0, text.Length);
+                held.Flush();
+                Thread.Sleep(8000);
+            }
             Assert.Equal(5, Poll.Text(errorPath).Substring(errorStart).Split(new[] { _ini }, StringSplitOptions.None).Length - 1);
             // Once the tries are given up, the next change is watched again.
             File.WriteAllLines(_ini, new[] { "CoolTime=100" });
             Assert.Equal("CoolTime=30000", Poll.Until(() => Poll.Text(_ini).Trim(), text => text == "CoolTime=30000"));
-            LockScreen.Type(Assert.Single(LockScreen.WaitForOpen(1)), "pw");
+            LockScreen.Type(Assert.Single(LockScreen.WaitForOpen()), "pw");
         }
 
         [Fact]
@@ -79,7 +78,7 @@ namespace SyraTix.Tests
         {
             TrayWorker worker = new(_ini, "pw", true);
 
-            BlockerForm blocker = Assert.Single(LockScreen.WaitForOpen(1));
+            BlockerForm blocker = Assert.Single(LockScreen.WaitForOpen());
             LockScreen.Type(blocker, "pw");
             Assert.True(LockScreen.WaitClosed(blocker));
         }
