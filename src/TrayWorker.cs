@@ -77,7 +77,7 @@ namespace SyraTix
             if(_selfLock) return;
             _selfLock = true;
             bool diffNeedsRead = true;
-            int failedReads = 0;
+            int failedTries = 0;
             while (diffNeedsRead)
             {
                 try
@@ -148,13 +148,17 @@ namespace SyraTix
                     string dirPath = Helper.CreateGetCommonAppDirectory();
                     string filePath = Path.Combine(dirPath, "error.log");
                     File.AppendAllText(filePath,$"Date:{DateTime.Now:u}{Environment.NewLine}{ex.Message}{Environment.NewLine}{ex.StackTrace ?? "NoStackTrace"}{Environment.NewLine}{Environment.NewLine}");
-                    if (++failedReads == 5)
+                    if (++failedTries == 5)
                     {
                         diffNeedsRead = false;
                         _selfLock = false;
                     }
                     else
+                    {
+                        // A write fails after diffNeedsRead was cleared, so it is set again here.
+                        diffNeedsRead = true;
                         await Task.Delay(1000);
+                    }
 
                 }
             }

@@ -51,7 +51,7 @@ namespace SyraTix.Tests
         }
 
         [Fact]
-        public void AFailedReadIsLoggedAndTriedAgainAFewTimesASecondApart()
+        public void AFailedReadOrWriteIsLoggedAndTriedAgainAFewTimesASecondApart()
         {
             string errorPath = Path.Combine(Helper.CreateGetCommonAppDirectory(), "error.log");
             int errorStart = Poll.Text(errorPath).Length;
@@ -67,7 +67,19 @@ namespace SyraTix.Tests
                 Thread.Sleep(8000);
             }
             Assert.Equal(5, Poll.Text(errorPath).Substring(errorStart).Split(new[] { _ini }, StringSplitOptions.None).Length - 1);
-            // Once the tries are given up, the next change is watched again.
+            // Once the tries are given up, the next change is watched again. A failed write, here of
+            // log.log while it is held open for reading, is tried again too and then lets go.
+            string logPath = Path.Combine(Helper.CreateGetCommonAppDirectory(), "log.log");
+            using (new FileStream(logPath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read))
+            {
+                File.WriteAllLines(_ini, new[] { "CoolTime=100" });
+                Assert.Contains(logPath, Poll.Until(() => Poll.Text(errorPath).Substring(errorStart), text => text.Contains(logPath)));
+            }
+            // Unlocked before the next change: two lock screens open at once can crash Mono.
+            BlockerForm first = Assert.Single(LockScreen.WaitForOpen());
+            LockScreen.Type(first, "pw");
+            Assert.True(LockScreen.WaitClosed(first));
+            Thread.Sleep(2000);
             File.WriteAllLines(_ini, new[] { "CoolTime=100" });
             Assert.Equal("CoolTime=30000", Poll.Until(() => Poll.Text(_ini).Trim(), text => text == "CoolTime=30000"));
             LockScreen.Type(Assert.Single(LockScreen.WaitForOpen()), "pw");
